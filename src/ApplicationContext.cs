@@ -1,6 +1,6 @@
-using GAT.Framework;
-using GAT.Framework.ApplicationContext;
-using GAT.Framework.Helpers;
+using LORRIVEX.Framework;
+using LORRIVEX.Framework.ApplicationContext;
+using LORRIVEX.Framework.Helpers;
 using System;
 using System.Globalization;
 using System.Linq;

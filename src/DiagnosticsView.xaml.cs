@@ -2,13 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using GAT.Framework.UI.ViewModels.Diagnostics;
+using LORRIVEX.Framework.UI.ViewModels.Diagnostics;
 using System.IO;
 using System.Reflection;
-using GAT.Framework.UI.ViewModels.Diagnostics.Interfaces;
-using GAT.Framework.UI.WPF.Diagnostics;
-using GAT.Framework.Helpers;
-using GAT.Logging;
+using LORRIVEX.Framework.UI.ViewModels.Diagnostics.Interfaces;
+using LORRIVEX.Framework.UI.WPF.Diagnostics;
+using LORRIVEX.Framework.Helpers;
+using LORRIVEX.Logging;
 
 namespace FenreNia.Connect_Configurator
 {

@@ -1,7 +1,7 @@
-using GAT.Direct.Connect.Commands;
-using GAT.Framework.CommunicationInterfaces;
-using GAT.Framework.CommunicationInterfaces.Services.Interfaces;
-using GAT.Logging;
+using LORRIVEX.Direct.Connect.Commands;
+using LORRIVEX.Framework.CommunicationInterfaces;
+using LORRIVEX.Framework.CommunicationInterfaces.Services.Interfaces;
+using LORRIVEX.Logging;
 using System;
 using System.Collections.Generic;
 

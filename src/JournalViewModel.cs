@@ -1,5 +1,5 @@
-using GAT.Direct.Connect.Commands;
-using GAT.Logging;
+using LORRIVEX.Direct.Connect.Commands;
+using LORRIVEX.Logging;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,9 +1,9 @@
 namespace FenreNia.Connect_Configurator
 {
-    using GAT.Direct.Connect.Commands;
-    using GAT.Framework.CommunicationInterfaces;
-    using GAT.Framework.UI.ViewModels;
-    using GAT.Logging;
+    using LORRIVEX.Direct.Connect.Commands;
+    using LORRIVEX.Framework.CommunicationInterfaces;
+    using LORRIVEX.Framework.UI.ViewModels;
+    using LORRIVEX.Logging;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System;

@@ -1,14 +1,14 @@
 namespace FenreNia.Connect_Configurator
 {
-    using GAT.Framework.ApplicationContext;
-    using GAT.Framework.Licencing;
-    using GAT.Framework.Licencing.Service;
-    using GAT.Framework.UI.ViewModels;
-    using GAT.Framework.UI.ViewModels.Licencing;
-    using GAT.Framework.UI.WPF;
-    using GAT.Framework.UI.WPF.Licencing;
-    using GAT.Framework.UI.WPF.Views;
-    using GAT.Logging;
+    using LORRIVEX.Framework.ApplicationContext;
+    using LORRIVEX.Framework.Licencing;
+    using LORRIVEX.Framework.Licencing.Service;
+    using LORRIVEX.Framework.UI.ViewModels;
+    using LORRIVEX.Framework.UI.ViewModels.Licencing;
+    using LORRIVEX.Framework.UI.WPF;
+    using LORRIVEX.Framework.UI.WPF.Licencing;
+    using LORRIVEX.Framework.UI.WPF.Views;
+    using LORRIVEX.Logging;
     using System;
     using System.Globalization;
     using System.Threading.Tasks;

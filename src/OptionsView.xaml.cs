@@ -1,9 +1,53 @@
 namespace FenreNia.Connect_Configurator
 {
-    using GAT.Direct.Connect.Commands;
-    using GAT.Framework.UI.ViewModels;
-    using GAT.Logging;
+    using LORRIVEX.Direct.Connect.Commands;
+    using LORRIVEX.Framework.UI.ViewModels;
+    using LORRIVEX.Logging;
     using System;
+    using System.Windows;
+
+    /// <summary>
+    /// The server address and port; OK saves them, Test tries them.
+    /// </summary>
+    public partial class OptionsView : Window
+    {
+        private readonly OptionsViewModel _model = new OptionsViewModel();
+
+        public OptionsView()
+        {
+            InitializeComponent();
+            DataContext = _model;
+        }
+
+        private void OnTest(object sender, RoutedEventArgs e)
+        {
+            if (_model.TestConnection())
+            {
+                MessageBox.Show("The connection to the server works.", "Test", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+            else
+            {
+                MessageBox.Show("The connection to the server could not be established.", "Test", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        private void OnOk(object sender, RoutedEventArgs e)
+        {
+            if (!_model.Save())
+            {
+                MessageBox.Show("The options could not be saved.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+
+            DialogResult = true;
+            Close();
+        }
+
+        private void OnCancel(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+            Close();
+        }
+    }
 
     /// <summary>
     /// Exposes the server address and port stored in the shared configurator configuration. Setters

@@ -116,16 +116,13 @@ namespace FenreNia.Connect_Configurator
             }
         }
 
-        /// <summary>
-        /// Unlike ShowAdapters, this never sets JournalVisible, so the toggle state is left
-        /// unchanged.
-        /// </summary>
         private void ShowJournal(object sender, ItemClickEventArgs e)
         {
             if (_model.ServiceAvailable)
             {
                 uiContent.Content = null;
                 uiContent.Content = new JournalControl();
+                _model.JournalVisible = true;
             }
         }
 

@@ -32,6 +32,8 @@ namespace FenreNia.Connect_Configurator
             _model.SelectedAdapterChanged += OnSelectedAdapterChanged;
 
             this.DataContext = _model;
+            // The model stays subscribed to the application context until it is disposed.
+            this.Unloaded += (sender, e) => _model.Dispose();
 
             // register for modification on UI controls
             uiGeneralConfig.ValueChanged += OnConfigChanged;

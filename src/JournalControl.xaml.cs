@@ -18,6 +18,8 @@ namespace FenreNia.Connect_Configurator
             // after awaits.
             _model = new JournalViewModel(this.Dispatcher);
             this.DataContext = _model;
+            // The model stays subscribed to the application context until it is disposed.
+            this.Unloaded += (sender, e) => _model.Dispose();
 
             // load initial journals
             LoadJournals();

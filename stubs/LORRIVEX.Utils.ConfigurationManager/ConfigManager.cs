@@ -1,5 +1,6 @@
 // Stand-in for the maker's configuration manager: an XML configuration as a tree. An element
-// with child elements is a group, any other element a field; attributes survive a load and save.
+// with child elements is a group, and so is a self-closed one (a group emptied by a removal);
+// any other element is a field. Attributes survive a load and save.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -69,9 +70,11 @@ namespace LORRIVEX.Utils.ConfigManager2
             {
                 element.SetAttribute(attribute.Key, attribute.Value);
             }
-            if (Value != null)
+            if (Type == ConfigurationItemTypes.Field)
             {
-                element.InnerText = Value;
+                // An empty field keeps its end tag, so that it loads as a field again.
+                element.InnerText = Value ?? "";
+                element.IsEmpty = false;
             }
             return element;
         }
@@ -96,7 +99,7 @@ namespace LORRIVEX.Utils.ConfigManager2
             ReadElement(element);
             foreach (var child in element.ChildNodes.OfType<XmlElement>())
             {
-                var node = child.ChildNodes.OfType<XmlElement>().Any() ? new ConfigurationGroupInfo(child) : new ConfigurationItemInfo(child);
+                var node = child.ChildNodes.OfType<XmlElement>().Any() || child.IsEmpty ? new ConfigurationGroupInfo(child) : new ConfigurationItemInfo(child);
                 AddFieldNode(node);
             }
         }

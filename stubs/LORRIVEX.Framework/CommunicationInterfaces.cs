@@ -177,14 +177,14 @@ namespace LORRIVEX.Framework.CommunicationInterfaces
                     }
                 }
 
-                if (!answer.Task.Wait(Configuration.ResponseTimeout))
+                if (Task.WaitAny(new Task[] { answer.Task }, Configuration.ResponseTimeout) < 0)
                 {
                     // A late answer must not be taken for the next request's.
                     Disconnect(client);
                     throw new TimeoutException("No answer to " + request.GetType().Name + " within " + Configuration.ResponseTimeout + " ms.");
                 }
 
-                return answer.Task.Result as T;
+                return answer.Task.GetAwaiter().GetResult() as T;
             }
             finally
             {

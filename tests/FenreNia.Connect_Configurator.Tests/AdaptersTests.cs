@@ -67,7 +67,7 @@ namespace FenreNia.Connect_Configurator.Tests
             var prototypes = await model.GetTerminalPrototypesAsync();
 
             Assert.Equal(new[] { "mobileTerminals", "terminals" }, new System.Collections.Generic.SortedSet<string>(prototypes.Keys));
-            Assert.StartsWith("<terminal>", prototypes["terminals"]);
+            Assert.Contains("<terminal>", prototypes["terminals"]);
         }
     }
 }

@@ -47,13 +47,20 @@ namespace FenreNia.Connect_Configurator.Tests
         [Fact]
         public void OptionsSaveBothValuesToTheSettingsFile()
         {
-            var model = new OptionsViewModel { RemoteLocation = "localhost", RemotePort = _service.Port };
-
-            Assert.True(model.Save());
-            var text = File.ReadAllText(DirectConnectConfiguratorConfiguration.ConfigFileLocation);
-            Assert.Contains("\"localhost\"", text);
-            Assert.Contains("\"" + _service.Port + "\"", text);
-            Assert.True(model.TestConnection());
+            // Not the default host, so that the file shows the value set.
+            var model = new OptionsViewModel { RemoteLocation = "127.0.0.1", RemotePort = _service.Port };
+            try
+            {
+                Assert.True(model.Save());
+                var text = File.ReadAllText(DirectConnectConfiguratorConfiguration.ConfigFileLocation);
+                Assert.Contains("\"127.0.0.1\"", text);
+                Assert.Contains("\"" + _service.Port + "\"", text);
+                Assert.True(model.TestConnection());
+            }
+            finally
+            {
+                _service.PointAt(_service.Port);
+            }
         }
 
         [Fact]

@@ -72,19 +72,19 @@ namespace FenreNia.Connect_Configurator
         /// </summary>
         void OnSelectedAdapterChanged(object sender, EventArgs e)
         {
-            // A section is only reloaded when the new adapter has it; otherwise the control keeps
-            // showing the previous adapter's content.
+            // Both sections are cleared, so a section the new adapter lacks stays empty instead
+            // of showing (and saving) the previous adapter's content.
+            uiGeneralConfig.ClearConfiguration();
             if (_model.HasGeneralConfiguration)
             {
-                uiGeneralConfig.ClearConfiguration();
                 // The flag passed differs between the general (true) and terminal (false)
                 // sections.
                 uiGeneralConfig.LoadConfigurationXML(_model.GeneralConfiguration, true);
             }
 
+            uiTerminalConfig.ClearConfiguration();
             if (_model.HasTerminalConfiguration)
             {
-                uiTerminalConfig.ClearConfiguration();
                 uiTerminalConfig.LoadConfigurationXML(_model.TerminalConfiguration, false);
             }
         }

@@ -296,6 +296,10 @@ namespace FenreNia.Connect_Configurator
 
                         if (response.Adapters != null)
                         {
+                            // Cleared again in the same dispatcher call as the adds, so
+                            // overlapping loads don't list every adapter twice.
+                            AvailableAdapters.Clear();
+                            AdaptersAvailable = false;
                             foreach (var ai in response.Adapters)
                             {
                                 AvailableAdapters.Add(ai);

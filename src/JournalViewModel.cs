@@ -162,6 +162,9 @@ namespace FenreNia.Connect_Configurator
                         {
                             if (response.Journals != null)
                             {
+                                // Cleared again here, in the same dispatcher call as the adds, so
+                                // overlapping loads don't list every journal twice.
+                                Journals.Clear();
                                 foreach (var journal in response.Journals)
                                 {
                                     Journals.Add(journal);

@@ -42,9 +42,9 @@ namespace FenreNia.Connect_Configurator
                 Activate();
             }), DispatcherPriority.ContextIdle);
 
-            // Not awaited, so the adapters view below is shown before the connection test ends.
-            // ShowAdapters does nothing while ServiceAvailable is still false.
-            TestConnection(true); //Try it to see if maybe it is alive
+            // Awaited, so the adapters view below is shown once the connection test has set
+            // ServiceAvailable; ShowAdapters does nothing while it is false.
+            await TestConnection(true); //Try it to see if maybe it is alive
 
             ShowAdapters(null, null);
         }
@@ -75,7 +75,7 @@ namespace FenreNia.Connect_Configurator
         /// On first failure, lets the user correct the address in Options, then retries once after
         /// reinitialising the interface.
         /// </summary>
-        private async void TestConnection(bool showDialog = true)
+        private async Task TestConnection(bool showDialog = true)
         {
             try
             {

@@ -73,9 +73,9 @@ namespace FenreNia.Connect_Configurator
             TestMobileConnectRequest request = new TestMobileConnectRequest();
             TestMobileConnectResponse response = null;
 
-            // This call runs synchronously on the caller's thread, unlike the request in
-            // TestConnectionAsync, which goes through Task.Run.
-            response = DirectConnectInterface.Instance.InterfacesManager.SendRequest<TestMobileConnectResponse>(request);
+            // The blocking request runs on the thread pool, as in TestConnectionAsync, so the UI
+            // thread stays responsive.
+            response = await Task.Run(() => DirectConnectInterface.Instance.InterfacesManager.SendRequest<TestMobileConnectResponse>(request));
             if (response != null)
             {
                 if (response.IsStarted)

@@ -245,11 +245,12 @@ namespace FenreNia.Connect_Configurator
                     {
                         if ((response.Result != null) && (response.Result.Successful == true))
                         {
-                            if (response.JournalEntries != null)
+                            // An answer for a journal that is no longer selected is dropped, so
+                            // it can't show its entries under a later selection.
+                            if (response.JournalEntries != null && journalName == _selectedJournal)
                             {
                                 foreach (var str in response.JournalEntries)
                                 {
-                                    // A line of 26 characters or fewer adds a null item.
                                     tempList.Add(ParseJournalEntry(str));
                                 }
 
@@ -287,15 +288,13 @@ namespace FenreNia.Connect_Configurator
         {
             // Expects a 24-character timestamp, one separator at index 24, and the text from index
             // 25 on. For example, a 30-character line gives a 5-character JournalEntry.
-            JournalEntryItem item = null;
+            // A shorter line is kept whole as the text.
+            JournalEntryItem item = new JournalEntryItem() { JournalEntry = str };
             DateTime date = DateTime.MinValue;
             string journalStr;
 
-            // More than 26 characters guarantees at least 2 characters of text; otherwise null is
-            // returned.
-            if (str.Length > 26)
+            if (str.Length >= 25)
             {
-                item = new JournalEntryItem();
                 var dateStr = str.Substring(0, 24);
                 journalStr = str.Substring(25, str.Length - 25);
 

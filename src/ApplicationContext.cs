@@ -175,6 +175,7 @@ namespace FenreNia.Connect_Configurator
         private const string SERVICENAME = "FenreNia.Connect";
         private ServiceController _service;
         private bool _serviceCurrentlyStarted;
+        private readonly object _serviceLock = new object();
 
         #endregion Private Members
 
@@ -207,19 +208,23 @@ namespace FenreNia.Connect_Configurator
 
             if (IsServiceInstalled())
             {
-                _service.Stop();
-                // Blocks for up to 60 seconds. If Stopped isn't reached, WaitForStatus throws a
-                // TimeoutException instead of this method returning false.
-                _service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(60000));
-                _service.Refresh();
-                // Any status other than Running counts as stopped.
-                if (_service.Status != ServiceControllerStatus.Running)
+                // The poll skips while this holds the lock.
+                lock (_serviceLock)
                 {
-                    result = true;
-                    _serviceCurrentlyStarted = false;
-                    // The flag is updated here, so the next poll sees no change and doesn't raise
-                    // the event a second time.
-                    OnServiceStateChanged(_serviceCurrentlyStarted);
+                    _service.Stop();
+                    // Blocks for up to 60 seconds. If Stopped isn't reached, WaitForStatus throws a
+                    // TimeoutException instead of this method returning false.
+                    _service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(60000));
+                    _service.Refresh();
+                    // Any status other than Running counts as stopped.
+                    if (_service.Status != ServiceControllerStatus.Running)
+                    {
+                        result = true;
+                        _serviceCurrentlyStarted = false;
+                        // The flag is updated here, so the next poll sees no change and doesn't raise
+                        // the event a second time.
+                        OnServiceStateChanged(_serviceCurrentlyStarted);
+                    }
                 }
             }
             else
@@ -237,14 +242,17 @@ namespace FenreNia.Connect_Configurator
 
             if (IsServiceInstalled())
             {
-                _service.Start();
-                _service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(60000));
-                _service.Refresh();
-                if (_service.Status == ServiceControllerStatus.Running)
+                lock (_serviceLock)
                 {
-                    result = true;
-                    _serviceCurrentlyStarted = true;
-                    OnServiceStateChanged(_serviceCurrentlyStarted);
+                    _service.Start();
+                    _service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(60000));
+                    _service.Refresh();
+                    if (_service.Status == ServiceControllerStatus.Running)
+                    {
+                        result = true;
+                        _serviceCurrentlyStarted = true;
+                        OnServiceStateChanged(_serviceCurrentlyStarted);
+                    }
                 }
             }
             else
@@ -264,23 +272,36 @@ namespace FenreNia.Connect_Configurator
 
         private void TimerElapsed(object state)
         {
-            // Kept so the event fires only when the state actually changes.
-            bool oldState = _serviceCurrentlyStarted;
-
-            if (IsServiceInstalled())
+            // A start or stop in progress owns the controller and raises its own change.
+            if (!Monitor.TryEnter(_serviceLock))
             {
-                _service.Refresh();
-                _serviceCurrentlyStarted = _service.Status == ServiceControllerStatus.Running;
+                return;
+            }
 
-                if (oldState != _serviceCurrentlyStarted)
+            try
+            {
+                // Kept so the event fires only when the state actually changes.
+                bool oldState = _serviceCurrentlyStarted;
+
+                if (IsServiceInstalled())
                 {
-                    OnServiceStateChanged(_serviceCurrentlyStarted);
+                    _service.Refresh();
+                    _serviceCurrentlyStarted = _service.Status == ServiceControllerStatus.Running;
+
+                    if (oldState != _serviceCurrentlyStarted)
+                    {
+                        OnServiceStateChanged(_serviceCurrentlyStarted);
+                    }
+                }
+                else
+                {
+                    // No event is raised here, so subscribers keep the last state they were told.
+                    _serviceCurrentlyStarted = false;
                 }
             }
-            else
+            finally
             {
-                // No event is raised here, so subscribers keep the last state they were told.
-                _serviceCurrentlyStarted = false;
+                Monitor.Exit(_serviceLock);
             }
         }
 

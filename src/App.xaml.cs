@@ -27,7 +27,7 @@ namespace FenreNia.Connect_Configurator
             {
                 var sw = new Stopwatch();
                 sw.Start();
-                ApplicationContext.Instance.Intialize();
+                ApplicationContext.Instance.Initialize();
 
                 try
                 {

@@ -193,7 +193,7 @@ namespace FenreNia.Connect_Configurator
         /// Must be called before TryStartService, TryStopService or the first poll, since they all
         /// use _service.
         /// </summary>
-        public void Intialize()
+        public void Initialize()
         {
             _service = new ServiceController();
             _service.ServiceName = SERVICENAME;

@@ -185,7 +185,7 @@ namespace FenreNia.Connect_Configurator
                 if (mi.Header != null && !String.IsNullOrEmpty(mi.Header.ToString()))
                 {
                     string terminal = mi.Header.ToString();             // display name of terminal
-                    string fragmant = mi.Tag.ToString();                // xml config content
+                    string fragment = mi.Tag.ToString();                // xml config content
 
                     if (uiTerminalConfig.ConfigManager != null && uiTerminalConfig.ConfigManager.RootNode != null)
                     {
@@ -205,7 +205,7 @@ namespace FenreNia.Connect_Configurator
                         // LoadXml throws on malformed template content, before anything is added
                         // to the tree, but only after an empty group created just above may
                         // already have been attached.
-                        subnodeDoc.LoadXml(fragmant);
+                        subnodeDoc.LoadXml(fragment);
 
                         ConfigurationGroupInfo rootGroup = new ConfigurationGroupInfo() { DisplayName = subnodeDoc.DocumentElement.Name, ElementName = subnodeDoc.DocumentElement.Name, Type = ConfigurationItemTypes.Group };
                         // Each direct child element of the template root becomes one field of the

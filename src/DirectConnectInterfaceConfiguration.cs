@@ -47,7 +47,7 @@ namespace FenreNia.Connect_Configurator
             List<Type> serializableCommands = new List<Type>();
             // Commands are discovered only from this one assembly beside the executable; if it is
             // missing, LoadFrom throws and construction fails.
-            string[] assemselyLocations = { Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "LORRIVEX.Direct.Connect.Commands.dll") };
+            string[] assemblyLocations = { Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "LORRIVEX.Direct.Connect.Commands.dll") };
             Encoding = Encoding.UTF8;
             // Frames are delimited by these start and end markers, so both sides must agree on
             // them.
@@ -61,7 +61,7 @@ namespace FenreNia.Connect_Configurator
             // out.
             ResponseTimeout = 3000;
 
-            foreach (string assemblyLocation in assemselyLocations)
+            foreach (string assemblyLocation in assemblyLocations)
             {
                 // Interfaces and abstract types assignable to IInterfaceCommand are included as
                 // well; the serializer receives every match.

@@ -280,7 +280,7 @@ namespace FenreNia.Connect_Configurator
         }
 
         /// <summary>
-        /// Parses the string to seperate datetime and content.
+        /// Parses the string to separate datetime and content.
         /// </summary>
         /// <param name="str"></param>
         /// <returns></returns>

@@ -88,17 +88,17 @@ namespace FenreNia.Connect_Configurator
             _interfacesManager.Start();
         }
 
-        void OnClientDisconnected(ICommunicationInterface arg1, Guid arg2)
+        void OnClientDisconnected(ICommunicationInterface communicationInterface, Guid clientId)
         {
             ApplicationLogger.LogError("The connection to the DC interface has been closed!");
         }
 
-        void OnClientConnected(ICommunicationInterface arg1, Guid arg2)
+        void OnClientConnected(ICommunicationInterface communicationInterface, Guid clientId)
         {
             ApplicationLogger.LogDebug("The connection to the DC interface has been (re)opened");
         }
 
-        void OnNotificationReceived(ICommunicationInterface arg1, Guid arg2, IInterfaceCommand arg3)
+        void OnNotificationReceived(ICommunicationInterface communicationInterface, Guid clientId, IInterfaceCommand command)
         {
 
         }

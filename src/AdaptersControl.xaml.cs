@@ -243,7 +243,7 @@ namespace FenreNia.Connect_Configurator
             {
                 // Removal acts on whichever group is selected in the tree, which need not be a
                 // terminal group.
-                if (uiTerminalConfig.ConfigManager != null && uiTerminalConfig.TreeControl != null && uiTerminalConfig.TreeControl.SelectedGroup != null && uiTerminalConfig.TreeControl.SelectedGroup != null)
+                if (uiTerminalConfig.ConfigManager != null && uiTerminalConfig.TreeControl != null && uiTerminalConfig.TreeControl.SelectedGroup != null)
                 {
                     if (MessageBox.Show("Are you sure you want to remove this terminal?", "Remove terminal", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {

@@ -97,7 +97,7 @@ namespace FenreNia.Connect_Configurator
                         retVal.CurrentDeviceAmount = data.GetValue("CurrentDeviceAmount").ToString();
                         // Message is replaced by the indented form of the parsed reply, so the raw
                         // text is not kept.
-                        retVal.Message = Newtonsoft.Json.JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.Indented);
+                        retVal.Message = JsonConvert.SerializeObject(data, Formatting.Indented);
                     }
                 }
                 else

@@ -125,10 +125,10 @@ namespace FenreNia.Connect_Configurator
 
                 Dispatcher.Run();
             }
-            catch (ThreadAbortException tae)
+            catch (ThreadAbortException)
             {
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }

@@ -28,11 +28,11 @@ namespace FenreNia.Connect_Configurator
         /// Posts body as JSON to the given URL and returns the response text, or an empty string
         /// when no response object comes back. Errors from the request are not caught here.
         /// </summary>
-        private async Task<string> SendRequest(string requestString, string body)
+        private async Task<string> SendRequest(string url, string body)
         {
             string retVal = string.Empty;
 
-            WebRequest request = WebRequest.Create(requestString);
+            WebRequest request = WebRequest.Create(url);
 
             if (request.Headers == null)
             {
